@@ -131,7 +131,7 @@ namespace EventUploader
             }
 
             // --info指定時のみ、パラメータ表示して終了
-            if (argParameters.ContainsKey(CmdLine.ArgKeyInfo))
+            if (argParameters.ContainsKey(CommandLineConst.INFO))
             {
                 // --info is handled before the single-instance check, so it works while another
                 // instance is running, and it always exits with 0.
@@ -152,7 +152,7 @@ namespace EventUploader
             }
 
             // --messagehide未指定あり時の場合はログコンソールを有効化
-            if (argParameters.ContainsKey(CmdLine.ArgKeyMessageHide) == false)
+            if (argParameters.ContainsKey(CommandLineConst.MESSAGEHIDE) == false)
             {
                 // The console is enabled before argument validation, so validation errors and
                 // everything later also reach the console.
