@@ -113,7 +113,7 @@ namespace EventUploader.Upload
                 // with CD_194.
                 File.Move(this.SentFilePath, this.DestFilePath);
 
-                SimpleLog.Instance.Info("ファイルのリネームを実行します。変更前=[{0}], 変更後=[{1}]", this.SentFilePath, this.DestFilePath);
+                SimpleLog.Instance.Info("ファイルのリネームが完了しました。変更前=[{0}], 変更後=[{1}]", this.SentFilePath, this.DestFilePath);
             }
             catch (Exception e)
             {
