@@ -417,7 +417,8 @@ namespace EventUploader
             {
                 if (disposing)
                 {
-                    this._singleInstance.Dispose();
+                    // Null when the run ended before the single-instance check (help, --info, a parse error).
+                    this._singleInstance?.Dispose();
                     this._singleInstance = null;
                 }
                 this.disposedValue = true;

@@ -307,8 +307,8 @@ namespace EventUploader.Utils
         {
             // The SourceLevels values grow as filtering loosens (Error 3, Warning 7, Information
             // 15, Verbose 31), so a message passes when its level is not above the switch. With
-            // the switch at Warning (7), Information (15) is dropped.
-            if (TraceHandler.Switch.Level < level)
+            // the switch at Warning (7), Information (15) is dropped. All (-1) lets every level pass.
+            if (TraceHandler.Switch.Level != SourceLevels.All && TraceHandler.Switch.Level < level)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 
 using System.Reflection;
@@ -21,6 +22,11 @@ namespace EventUploader.Utils
         /// Disposeメソッドが一度でも呼ばれたかどうか.
         /// </summary>
         protected bool disposed;
+
+        /// <summary>
+        /// 初回起動と判定した起動制御（プロセス終了までセマフォを保持する）
+        /// </summary>
+        private static SingleInstanceUtil _firstInstance;
 
         /// <summary>
         /// 初回起動フラグ.
@@ -76,13 +82,36 @@ namespace EventUploader.Utils
                 // Set only when a process with the same name runs from the same executable path.
                 // The count includes the current process, so more than 1 means at least one other.
                 if (current_processes.Any()
-                    && current_processes.Count(x => x.MainModule.FileName == current_process.MainModule.FileName) > 1
+                    && current_processes.Count(x => getFileName(x) == current_process.MainModule.FileName) > 1
                     && current_processes.FirstOrDefault(p => p.Id != current_process.Id) != null)
                 {
                     IsExistsSameFolderProcess = true;
                 }
+
+                foreach (Process p in current_processes)
+                {
+                    p.Dispose();
+                }
+                current_process.Dispose();
             }
 
+        }
+
+        /// <summary>
+        /// プロセスの実行ファイルパスを取得します。（別ユーザーや別ビット数で参照できない場合はnull）
+        /// </summary>
+        /// <param name="process">プロセス</param>
+        /// <returns>実行ファイルパス</returns>
+        private static string getFileName(Process process)
+        {
+            try
+            {
+                return process.MainModule.FileName;
+            }
+            catch (Win32Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -142,8 +171,15 @@ namespace EventUploader.Utils
                 result = true;
             }
 
-            // リソース開放
-            util.Dispose();
+            // リソース開放（初回起動の場合は、二重起動を検出できるようにプロセス終了までセマフォを保持する）
+            if (result)
+            {
+                util.Dispose();
+            }
+            else
+            {
+                _firstInstance = util;
+            }
 
             // 結果返却
             return result;

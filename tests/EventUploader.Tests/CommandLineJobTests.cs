@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
+using EventUploader.Utils;
 using Xunit;
 
 namespace EventUploader.Tests
@@ -35,6 +37,22 @@ namespace EventUploader.Tests
             Assert.DoesNotContain("config.ini", _work.Output);
         }
 
+        [Fact]
+        public void Help_ThenDispose_DoesNotThrow()
+        {
+            // 単一起動チェックの前に終わった実行でもDisposeできる
+            var uploader = new global::EventUploader.EventUploader();
+            uploader.Execute();
+            uploader.Dispose();
+        }
+
+        [Fact]
+        public void SecondStartCheck_SeesTheFirstStillRunning()
+        {
+            Assert.False(SingleInstanceUtil.IsExistsProcess());
+            Assert.True(SingleInstanceUtil.IsExistsProcess());
+        }
+
         [Theory]
         [InlineData(16, "--poolpath pool --rcount x")]
         [InlineData(17, "--poolpath pool --rseconds x")]
@@ -61,6 +79,27 @@ namespace EventUploader.Tests
                 File.WriteAllText(_work.File("config.ini"), configText);
             }
             Assert.Equal(exitCode, _work.Run("--poolpath", "pool"));
+        }
+
+        [Fact]
+        public void LogLevelAll_WritesErrors()
+        {
+            var trace = SimpleLog.Instance.TraceHandler;
+            var level = trace.Switch.Level;
+            var writer = new StringWriter();
+            var listener = new TextWriterTraceListener(writer);
+            trace.Listeners.Add(listener);
+            try
+            {
+                trace.Switch.Level = SourceLevels.All;
+                SimpleLog.Instance.Error("初期化処理に失敗しました。");
+                Assert.Contains("[ERROR] 初期化処理に失敗しました。", writer.ToString());
+            }
+            finally
+            {
+                trace.Listeners.Remove(listener);
+                trace.Switch.Level = level;
+            }
         }
 
         [Fact]
