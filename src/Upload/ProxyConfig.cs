@@ -36,7 +36,7 @@ namespace EventUploader.Upload
              + $"    Proxyホスト名    ：[{this.Host}]\r\n"
              + $"    Proxyポート番号  ：[{this.Port}]\r\n"
              + $"    Proxyユーザー名  ：[{this.User}]\r\n"
-             + $"    Proxyパスワード  ：[{this.Password}]\r\n"
+             + $"    Proxyパスワード  ：[{(string.IsNullOrEmpty(this.Password) ? string.Empty : "********")}]\r\n"
              + $"    -----------------------------------";
     }
 }

@@ -45,6 +45,15 @@ namespace EventUploader.Tests
         }
 
         [Fact]
+        public void ProxyConfig_DoesNotShowThePassword()
+        {
+            var text = new ProxyConfig { Host = "proxy", Port = 8080, User = "pu", Password = "secretpw" }.ToString();
+
+            Assert.Contains("[pu]", text);
+            Assert.DoesNotContain("secretpw", text);
+        }
+
+        [Fact]
         public void Authorization_IsTheSha256OfLowerCasedIdMacAndTime()
         {
             // printf 'dev01-aa:bb:cc:dd:ee:ff-1700000000' | sha256sum
