@@ -92,9 +92,9 @@ namespace EventUploader.Core
         /// <returns>先頭インスタンス</returns>
         private T GetCustomAttributeFirst<T>(Assembly asm)
         {
-            // The assembly must carry attribute T; with none, index [0] throws
-            // IndexOutOfRangeException, and T must be the attribute type or the cast throws.
-            return (T)asm.GetCustomAttributes(typeof(T), false)[0];
+            // Null when the assembly carries no attribute T; T must be the attribute type or the
+            // cast throws.
+            return (T)asm.GetCustomAttributes(typeof(T), false).FirstOrDefault();
         }
 
         /// <summary>
