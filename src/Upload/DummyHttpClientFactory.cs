@@ -21,7 +21,7 @@ namespace EventUploader.Upload
             return new HttpClientWrapper
             {
                 IsDebug = true,
-                RespobseDummy = new HttpResponseMessageWrapper
+                ResponseDummy = new HttpResponseMessageWrapper
                 {
                     StatusCode = statusCode,
                     Content = content

@@ -42,11 +42,11 @@ namespace EventUploader.Upload
         protected Requester RequestHandler { get; set; }
 
         /// <summary>
-        /// When true, Request sends nothing and returns RespobseDummy, or an empty 200 response.
+        /// When true, Request sends nothing and returns ResponseDummy, or an empty 200 response.
         /// </summary>
         public bool IsDebug { get; set; }
 
-        public HttpResponseMessageWrapper RespobseDummy { get; set; }
+        public HttpResponseMessageWrapper ResponseDummy { get; set; }
 
         /// <summary>
         /// ラップしたrequestUrlにリクエストを送る為のデリゲート
@@ -235,9 +235,9 @@ namespace EventUploader.Upload
         /// <returns></returns>
         private HttpResponseMessageWrapper createDebugResponse()
         {
-            if (this.RespobseDummy != null)
+            if (this.ResponseDummy != null)
             {
-                return this.RespobseDummy;
+                return this.ResponseDummy;
             }
             else
             {

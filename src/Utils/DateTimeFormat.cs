@@ -13,6 +13,6 @@ namespace EventUploader.Utils
         /// <summary>
         /// リソースエントリー名用のフォーマット文字列
         /// </summary>
-        public const string YyyyMmSs24hhMmSsSss = "yyyyMMddHHmmssfff";
+        public const string YyyyMmDd24hhMmSsSss = "yyyyMMddHHmmssfff";
     }
 }

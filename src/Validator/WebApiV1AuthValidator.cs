@@ -40,9 +40,9 @@ namespace EventUploader.Validator
                 // コマンドラインで-rが指定されていない場合にこのエラーになる
                 ExitCode = EExitCode.CD_159;
             }
-            else if (_ErrorIdDicionary.ContainsKey(response.ErrorId))
+            else if (_ErrorIdDictionary.ContainsKey(response.ErrorId))
             {
-                ExitCode = _ErrorIdDicionary[response.ErrorId];
+                ExitCode = _ErrorIdDictionary[response.ErrorId];
             }
             else
             {
@@ -52,7 +52,7 @@ namespace EventUploader.Validator
             SimpleLog.Instance.Error("SASキー発行時にエラーが発生しました。StatusCode=[{0}], error_id=[{1}]", statusCode, response.ErrorId);
             return false;
         }
-        private static readonly Dictionary<string, EExitCode> _ErrorIdDicionary = new Dictionary<string, EExitCode>()
+        private static readonly Dictionary<string, EExitCode> _ErrorIdDictionary = new Dictionary<string, EExitCode>()
         {
             { "4000", EExitCode.CD_96 }//レスポンス：400、API提供側エラーID：4000
             , { "4001", EExitCode.CD_97 }//レスポンス：400、API提供側エラーID：4001
