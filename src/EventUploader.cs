@@ -223,7 +223,7 @@ namespace EventUploader
             {
                 /// 対象となるファイルなし
                 SimpleLog.Instance.Warn("送信対象ファイルが存在しません。イベントプールのパス=[{0}]", context.EventPoolPath);
-                Environment.ExitCode = 1;
+                Environment.ExitCode = (int)EExitCode.CD_1;
                 return;
             }
             do

@@ -16,7 +16,7 @@ namespace EventUploader.Core
         /// 許容する値のコレクション
         /// </summary>
         private static readonly HashSet<string> TYPE_LIST = new HashSet<string>()
-        { "DEL", "REN" };
+        { CommandLineConst.TYPE_DEL, CommandLineConst.TYPE_REN };
 
         /// <summary>
         /// コンストラクタ.
@@ -33,7 +33,6 @@ namespace EventUploader.Core
         protected override bool ValidateParse(string arg)
         {
             // The match is case-sensitive; only "DEL" and "REN" pass, and "del" fails with CD_18.
-            // These values must stay equal to CommandLineConst.TYPE_DEL and TYPE_REN.
             if (TYPE_LIST.Contains(arg))
             {
                 return true;

@@ -1,4 +1,5 @@
 using EventUploader.Config;
+using EventUploader.Const;
 using EventUploader.Utils;
 using System;
 using System.Collections.Generic;
@@ -33,16 +34,16 @@ namespace EventUploader.Core
 
             //-------------------------------
             // イベントプールフォルダのパス
-            context.EventPoolPath = Convert.ToString(this.Parameters["--poolpath"]);
+            context.EventPoolPath = Convert.ToString(this.Parameters[CommandLineConst.POOLPATH]);
             SimpleLog.Instance.Info("イベントプールフォルダのパス: {0}", context.EventPoolPath);
 
             //-------------------------------
             // リトライ回数
-            if (this.Parameters.ContainsKey("--rcount"))
+            if (this.Parameters.ContainsKey(CommandLineConst.RCOUNT))
             {
                 // The parser has already accepted this value as a non-negative int, so the
                 // conversion succeeds.
-                context.SendRetryCount = Convert.ToInt32(this.Parameters["--rcount"]);
+                context.SendRetryCount = Convert.ToInt32(this.Parameters[CommandLineConst.RCOUNT]);
             }
             else
             {
@@ -52,9 +53,9 @@ namespace EventUploader.Core
 
             //-------------------------------
             // リトライ間隔
-            if (this.Parameters.ContainsKey("--rseconds"))
+            if (this.Parameters.ContainsKey(CommandLineConst.RSECONDS))
             {
-                context.SendRetryInterval = Convert.ToInt32(this.Parameters["--rseconds"]);
+                context.SendRetryInterval = Convert.ToInt32(this.Parameters[CommandLineConst.RSECONDS]);
             }
             else
             {
@@ -64,9 +65,9 @@ namespace EventUploader.Core
 
             //-------------------------------
             // 送信済みの処理 (送信成功後のアップロードファイルの削除・移動の有無)
-            if (this.Parameters.ContainsKey("--type"))
+            if (this.Parameters.ContainsKey(CommandLineConst.TYPE))
             {
-                context.ActionType = Convert.ToString(this.Parameters["--type"]);
+                context.ActionType = Convert.ToString(this.Parameters[CommandLineConst.TYPE]);
             }
             else
             {
@@ -81,9 +82,9 @@ namespace EventUploader.Core
             string c_path = def.DefaultConfigPath;
             // Only a path given on the command line has been checked for existence; a missing
             // default path surfaces as the ConfigFileException from AgentConfig.Load.
-            if (this.Parameters.ContainsKey("--configpath"))
+            if (this.Parameters.ContainsKey(CommandLineConst.CONFIGPATH))
             {
-                c_path = Convert.ToString(this.Parameters["--configpath"]);
+                c_path = Convert.ToString(this.Parameters[CommandLineConst.CONFIGPATH]);
             }
             SimpleLog.Instance.Info("エージェント生成設定ファイルパス: {0}", c_path);
             // ConfigFileException from Load is not caught here and leaves CreateContext.

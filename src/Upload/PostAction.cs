@@ -21,10 +21,10 @@ namespace EventUploader.Upload
             // deletion.
             switch (type)
             {
-                case "DEL":
+                case CommandLineConst.TYPE_DEL:
                     action = new DeleteAction();
                     break;
-                case "REN":
+                case CommandLineConst.TYPE_REN:
                     action = new RenameAction();
                     break;
                 default:

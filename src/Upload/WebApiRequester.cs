@@ -210,7 +210,7 @@ namespace EventUploader.Upload
             {
                 Authorization = createFirstAuthorization();
             }
-            _HttpClient.AddRequestHeader("Authorization", Authorization);
+            _HttpClient.AddRequestHeader(RequestHeaderConst.AUTHORIZATION, Authorization);
 
             // There are RetryCount + 1 attempts in total, and RetryInterval is in seconds. With
             // RetryCount 3 and interval 5, that means up to 4 attempts and 15 seconds of waiting.

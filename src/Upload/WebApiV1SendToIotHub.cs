@@ -44,7 +44,7 @@ namespace EventUploader.Upload
         {
             var hostname = HostnameWithScheme;
             _HttpClient.Timeout = Timeout;
-            _HttpClient.AddRequestHeader("Authorization", Authorization);
+            _HttpClient.AddRequestHeader(RequestHeaderConst.AUTHORIZATION, Authorization);
 
             // jsonファイルをjsonメッセージに変換
             var builder = new JsonMessageBuilder(SendFilePath);

@@ -20,7 +20,7 @@ namespace EventUploader.Validator
         /// <returns>入力パラメータが妥当である場合はtrueを、そうでない場合はfalseを返します。</returns>
         public bool ValidateArgs(Dictionary<string, object> parameters)
         {
-            if (!parameters.ContainsKey("--poolpath"))
+            if (!parameters.ContainsKey(CommandLineConst.POOLPATH))
             {
                 ExitCode = EExitCode.CD_19;
                 return false;

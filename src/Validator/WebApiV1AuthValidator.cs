@@ -54,20 +54,20 @@ namespace EventUploader.Validator
         }
         private static readonly Dictionary<string, EExitCode> _ErrorIdDictionary = new Dictionary<string, EExitCode>()
         {
-            { "4000", EExitCode.CD_96 }//レスポンス：400、API提供側エラーID：4000
-            , { "4001", EExitCode.CD_97 }//レスポンス：400、API提供側エラーID：4001
-            , { "4002", EExitCode.CD_98 }//レスポンス：400、API提供側エラーID：4002
-            , { "4004", EExitCode.CD_99 }//レスポンス：400、API提供側エラーID：4004
-            , { "4012", EExitCode.CD_104 }//レスポンス：400、API提供側エラーID：4012
-            , { "4014", EExitCode.CD_105 }//レスポンス：400、API提供側エラーID：4014
-            , { "4015", EExitCode.CD_106 }//レスポンス：400、API提供側エラーID：4015
-            , { "4016", EExitCode.CD_107 }//レスポンス：400、API提供側エラーID：4016
-            , { "4017", EExitCode.CD_108 }//レスポンス：400、API提供側エラーID：4017
-            , { "404", EExitCode.CD_112 }//レスポンス：404、API提供側エラーID：404
-            , { "405", EExitCode.CD_120 }//レスポンス：405、API提供側エラーID：405
-            , { "5000", EExitCode.CD_128 }//レスポンス：500、API提供側エラーID：5000
-            , { "5001", EExitCode.CD_129 }//レスポンス：500、API提供側エラーID：5001
-            , { "5002", EExitCode.CD_130 }//レスポンス：500、API提供側エラーID：5002
+            { ErrorId.ERRORID_4000, EExitCode.CD_96 }//レスポンス：400、API提供側エラーID：4000
+            , { ErrorId.ERRORID_4001, EExitCode.CD_97 }//レスポンス：400、API提供側エラーID：4001
+            , { ErrorId.ERRORID_4002, EExitCode.CD_98 }//レスポンス：400、API提供側エラーID：4002
+            , { ErrorId.ERRORID_4004, EExitCode.CD_99 }//レスポンス：400、API提供側エラーID：4004
+            , { ErrorId.ERRORID_4012, EExitCode.CD_104 }//レスポンス：400、API提供側エラーID：4012
+            , { ErrorId.ERRORID_4014, EExitCode.CD_105 }//レスポンス：400、API提供側エラーID：4014
+            , { ErrorId.ERRORID_4015, EExitCode.CD_106 }//レスポンス：400、API提供側エラーID：4015
+            , { ErrorId.ERRORID_4016, EExitCode.CD_107 }//レスポンス：400、API提供側エラーID：4016
+            , { ErrorId.ERRORID_4017, EExitCode.CD_108 }//レスポンス：400、API提供側エラーID：4017
+            , { ErrorId.ERRORID_404, EExitCode.CD_112 }//レスポンス：404、API提供側エラーID：404
+            , { ErrorId.ERRORID_405, EExitCode.CD_120 }//レスポンス：405、API提供側エラーID：405
+            , { ErrorId.ERRORID_5000, EExitCode.CD_128 }//レスポンス：500、API提供側エラーID：5000
+            , { ErrorId.ERRORID_5001, EExitCode.CD_129 }//レスポンス：500、API提供側エラーID：5001
+            , { ErrorId.ERRORID_5002, EExitCode.CD_130 }//レスポンス：500、API提供側エラーID：5002
         };
     }
 }
