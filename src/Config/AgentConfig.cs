@@ -138,8 +138,8 @@ namespace EventUploader.Config
                 {
                     // The decoded string is passed as UTF-16 bytes (Encoding.Unicode), and the
                     // JSON reader accepts that encoding.
-                    var send = new DataContractJsonSerializer(typeof(AgentConfig));
-                    result = (AgentConfig)send.ReadObject(st);
+                    var serializer = new DataContractJsonSerializer(typeof(AgentConfig));
+                    result = (AgentConfig)serializer.ReadObject(st);
                 }
 
             }
@@ -192,10 +192,10 @@ namespace EventUploader.Config
             // JSONシリアライズ
             using (MemoryStream st = new MemoryStream())
             {
-                var send = new DataContractJsonSerializer(typeof(AgentConfig));
+                var serializer = new DataContractJsonSerializer(typeof(AgentConfig));
                 // Only DataMember properties are written; Filename, IsDebug and the derived
                 // ProxyPort are left out.
-                send.WriteObject(st, this);
+                serializer.WriteObject(st, this);
                 jsonBytes = st.ToArray();
 
             }

@@ -74,13 +74,13 @@ namespace EventUploader.Core
 
             this.Name = _assemblyName.Name;
 
-            var _t_attribute = GetCustomAttributeFirst<AssemblyTitleAttribute>(_assembly);
-            Title = _t_attribute != null ? _t_attribute.Title : string.Empty;
+            var titleAttribute = GetCustomAttributeFirst<AssemblyTitleAttribute>(_assembly);
+            Title = titleAttribute != null ? titleAttribute.Title : string.Empty;
 
             Version = ToVersionStr(_assemblyName.Version);
 
-            var _c_attribute = GetCustomAttributeFirst<AssemblyCopyrightAttribute>(_assembly);
-            Copyright = _c_attribute != null ? _c_attribute.Copyright : string.Empty;
+            var copyrightAttribute = GetCustomAttributeFirst<AssemblyCopyrightAttribute>(_assembly);
+            Copyright = copyrightAttribute != null ? copyrightAttribute.Copyright : string.Empty;
             
         }
 
@@ -105,8 +105,8 @@ namespace EventUploader.Core
         private string ToVersionStr(Version version)
         {
             StringBuilder sb = new StringBuilder();
-            var _minor_pad = version.Minor.ToString().PadLeft(2, '0');
-            sb.Append(version.Major).Append(".").Append(_minor_pad);
+            var minorPadded = version.Minor.ToString().PadLeft(2, '0');
+            sb.Append(version.Major).Append(".").Append(minorPadded);
 
             return sb.ToString();
         }

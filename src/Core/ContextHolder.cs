@@ -50,13 +50,13 @@ namespace EventUploader.Core
         /// <returns>実行時コンテキスト</returns>
         public IContext CreateInitContext()
         {
-            var _cf = new ContextFactory();
+            var factory = new ContextFactory();
             // Parameters must be set before this call, since the factory reads "--poolpath" from
             // them.
-            _cf.Parameters = this.Parameters;
+            factory.Parameters = this.Parameters;
 
             // Each call reloads both settings files and replaces the earlier Context.
-            this.Context = _cf.CreateContext();
+            this.Context = factory.CreateContext();
 
             return this.Context;
         }

@@ -63,16 +63,16 @@ namespace EventUploader.Utils
             IsFirstInstance = true;
             IsExistsSameFolderProcess = false;
 
-            bool fo = false;
+            bool createdNew = false;
 
             // The named semaphore is shared across the machine under the assembly's simple name;
-            // fo is true only in the process that created it. The semaphore is never waited on or
-            // released; only its existence is used.
-            _semaphore = new Semaphore(0, 1, asm.GetName().Name, out fo);
+            // createdNew is true only in the process that created it. The semaphore is never
+            // waited on or released; only its existence is used.
+            _semaphore = new Semaphore(0, 1, asm.GetName().Name, out createdNew);
 
-            IsFirstInstance = fo;
+            IsFirstInstance = createdNew;
 
-            if (!fo)
+            if (!createdNew)
             {
                 ///////////////////////////////////
                 // 単一起動アプリであった場合
