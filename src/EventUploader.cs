@@ -274,8 +274,7 @@ namespace EventUploader
         {
             var holder = ContextHolder.Instance;
             holder.Parameters = parameters;
-            IContext context = null;
-            context = holder.CreateInitContext();
+            IContext context = holder.CreateInitContext();
 
             // アクション種別によってAction生成
             this._PostAction = PostActionFactory.CreatePostAction(context.ActionType);

@@ -52,7 +52,7 @@ namespace EventUploader.Core
         public virtual bool IsMatch(string parameterName)
         {
             // Case-insensitive comparison, so "--RCount" matches "--rcount".
-            return string.Compare(this.ParameterName, parameterName, true) == 0 ? true : false;
+            return string.Compare(this.ParameterName, parameterName, true) == 0;
         }
 
         /// <summary>

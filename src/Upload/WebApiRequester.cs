@@ -9,7 +9,6 @@ using EventUploader.Config;
 using EventUploader.Const;
 using EventUploader.Core;
 using EventUploader.Exceptions;
-using Preferences = EventUploader.Properties.Settings;
 
 namespace EventUploader.Upload
 {
@@ -57,8 +56,7 @@ namespace EventUploader.Upload
             // parsed JSON.
             _HttpClient = CreateHttpClient();
 
-            var preferences = Preferences.Default;
-            Timeout = preferences.HttpTimeout;
+            Timeout = Properties.Settings.Default.HttpTimeout;
 
             var context = ContextHolder.Instance.Context;
             if (context == null)

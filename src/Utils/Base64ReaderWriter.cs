@@ -59,9 +59,7 @@ namespace EventUploader.Utils
 
         public static string Encode(byte[] bytes)
         {
-            var result = string.Empty;
-            result = Convert.ToBase64String(bytes);
-            return result;
+            return Convert.ToBase64String(bytes);
         }
 
         public static string Encode(string text)

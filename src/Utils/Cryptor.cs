@@ -21,10 +21,8 @@ namespace EventUploader.Utils
         /// <returns>16進数文字列に変換したSHA256暗号化済み文字列</returns>
         public static string GenerateHash256(string s)
         {
-            var result = string.Empty;
             var bytes = Encoding.UTF8.GetBytes(s);
-            result = BitConverter.ToString(_DefaultSHA256Provider.ComputeHash(bytes)).Replace("-", "").ToLower();
-            return result;
+            return BitConverter.ToString(_DefaultSHA256Provider.ComputeHash(bytes)).Replace("-", "").ToLower();
         }
     }
 }
