@@ -18,7 +18,7 @@ using System.IO.Compression;
 namespace EventUploader.Config
 {
     /// <summary>
-    /// エージェント生成設定ファイル(config.dat)の値を格納したJSONのクラス
+    /// エージェント生成設定ファイル(config.ini)の値を格納したJSONのクラス
     ///
     /// {
     ///  "device_id" : "xxxxx",
